@@ -87,6 +87,11 @@ namespace Bradelio
 		#endregion
 
 		#region "Code created by Visual Studio"
+		public TFDllMessageHandler()
+		{
+			this.InitializeComponent();
+		}
+
 		private void InitializeComponent()
 		{
 				this.SuspendLayout();
