@@ -144,10 +144,9 @@ namespace Bradelio
 		#region "Public methods"
 		public bool CopyFromReceiver(string fileSource, string fileDestionation)
 		{
-			// Builds the receiver-side path from the second argument and passes it first, for
-			// example DataFiles\rec.rec becomes #:\DataFiles\rec.rec, with the first argument as
-			// the second path.
-			return TFCopyFile( "#:\\" + fileDestionation, fileSource );
+			// The source lies on the receiver and goes first, as in CopyToReceiver: source
+			// DataFiles\rec.rec becomes #:\DataFiles\rec.rec, copied to the local destination.
+			return TFCopyFile( "#:\\" + fileSource, fileDestionation );
 		}
 		
 		public bool CopyToReceiver( string fileSource, string fileDestination)
