@@ -76,7 +76,7 @@ namespace Bradelio
 				case PVR_COPYFAILED_MSG:
 					if ( this.CopyFailed != null )
 					{
-						this.CopyFailed( this, new BradelioEventArgs(m.WParam, false) );
+						this.CopyFailed( this, new BradelioEventArgs(m.LParam, false) );
 					}
 					break;
 
