@@ -134,7 +134,10 @@ namespace Bradelio
 
 					// ErrorOccured is set so listeners learn that the driver library is
 					// unavailable.
-					ConnectionCompleted(this, new BradelioEventArgs( IntPtr.Zero, true ));
+					if ( this.ConnectionCompleted != null )
+					{
+						ConnectionCompleted(this, new BradelioEventArgs( IntPtr.Zero, true ));
+					}
 				}
 			}
 			// Give back status
@@ -164,7 +167,10 @@ namespace Bradelio
 		private void AfterNotifyDevice(object sender, EventArgs e)
 		{
 			this._connected = true;
-			this.ConnectionCompleted( this, new BradelioEventArgs( IntPtr.Zero, false ) );
+			if ( this.ConnectionCompleted != null )
+			{
+				this.ConnectionCompleted( this, new BradelioEventArgs( IntPtr.Zero, false ) );
+			}
 		}
 		
 		/// <summary>
@@ -172,7 +178,10 @@ namespace Bradelio
 		/// </summary>
 		private void AfterCopy(object sender, EventArgs e)
 		{
-			this.CopyCompleted( this, new BradelioEventArgs( IntPtr.Zero, false ) );
+			if ( this.CopyCompleted != null )
+			{
+				this.CopyCompleted( this, new BradelioEventArgs( IntPtr.Zero, false ) );
+			}
 		}
 
 		/// <summary>
@@ -182,7 +191,10 @@ namespace Bradelio
 		{
 			// Failure goes through the same CopyCompleted event and differs only by ErrorOccured
 			// being true.
-			this.CopyCompleted( this, new BradelioEventArgs( IntPtr.Zero, true ) );
+			if ( this.CopyCompleted != null )
+			{
+				this.CopyCompleted( this, new BradelioEventArgs( IntPtr.Zero, true ) );
+			}
 		}
 		#endregion
 

@@ -130,6 +130,33 @@ namespace Bradelio.Tests
 
 			Assert.True( this._connection.ErrorOccured );
 			Assert.False( this._tuner.IsConnected );
+			Assert.False( new Tuner().Connect() );
+		}
+
+		[Fact]
+		public void Notifications_WithoutSubscribers_RaiseNoException()
+		{
+			Exception thrown = null;
+			ThreadExceptionEventHandler record = delegate( object sender, ThreadExceptionEventArgs e ) { thrown = e.Exception; };
+			Application.ThreadException += record;
+			try
+			{
+				File.WriteAllText( "rec.rec", "recording" );
+				Tuner tuner = new Tuner();
+				tuner.Connect();
+				this.WaitFor( () => tuner.IsConnected );
+				tuner.CopyToReceiver( "rec.rec", "DataFiles" );
+				tuner.CopyToReceiver( "missing.rec", "DataFiles" );
+
+				// The form handles the notifications in order, so this one arrives last.
+				this.Connect();
+			}
+			finally
+			{
+				Application.ThreadException -= record;
+			}
+
+			Assert.Null( thrown );
 		}
 
 		[Fact]
