@@ -37,7 +37,7 @@ namespace Bradelio
 			switch((uint) m.WParam.ToInt32())
 			{
 				case PVR_BEFORENOTIFYDEV_MSG:
-					// Each event is raised only when it has subscribers; Tuner subscribes to three
+					// Each event is raised only when it has subscribers; Tuner subscribes to four
 					// of them.
 					if ( this.BeforeNotifyDevice != null )
 					{

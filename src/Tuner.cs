@@ -3,9 +3,9 @@
  * space. Connect hands the window handle of a hidden message-handling form to the driver. The
  * driver answers later with window messages, which the form turns into events that Tuner passes on
  * as ConnectionCompleted and CopyCompleted. The _connected flag is the shared state: it becomes
- * true only when the driver's connection message arrives, and the disk-space methods query the
- * driver only while it is set. Disk sizes are therefore meaningful only after Connect has
- * completed through its event.
+ * true only when the driver's connection message arrives and false again when the device is
+ * removed, and the disk-space methods query the driver only while it is set. Disk sizes are
+ * therefore meaningful only after Connect has completed through its event.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -87,20 +87,21 @@ namespace Bradelio
 		// Handelt de berichten af na een Operatie.
 		private TFDllMessageHandler messageHandler = new TFDllMessageHandler();
 		/// <summary>
-		/// Set true only by the connection notification; Connect and both disk-size methods check
-		/// it.
+		/// Set true only by the connection notification and cleared by the device-removed one;
+		/// Connect and both disk-size methods check it.
 		/// </summary>
 		private bool _connected;
 		#endregion
 		
 		#region "Constructor"
 		/// <summary>
-		/// Wires three of the handler's events; the handler field is already created before this
+		/// Wires four of the handler's events; the handler field is already created before this
 		/// body runs.
 		/// </summary>
 		public Tuner()
 		{
 			this.messageHandler.AfterNotifyDevice += new EventHandler( this.AfterNotifyDevice );
+			this.messageHandler.DeviceRemoved += new EventHandler( this.DeviceRemoved );
 			this.messageHandler.AfterCopy += new EventHandler( this.AfterCopy );
 			this.messageHandler.CopyFailed += new EventHandler( this.CopyFailed );
 		}
@@ -171,6 +172,14 @@ namespace Bradelio
 			{
 				this.ConnectionCompleted( this, new BradelioEventArgs( IntPtr.Zero, false ) );
 			}
+		}
+
+		/// <summary>
+		///  A notification from the Bradelio receiver that the device was removed.
+		/// </summary>
+		private void DeviceRemoved(object sender, EventArgs e)
+		{
+			this._connected = false;
 		}
 		
 		/// <summary>

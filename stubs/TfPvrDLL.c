@@ -3,7 +3,8 @@
  * only the four functions that Tuner calls. The receiver's disk is the local folder named by the
  * environment variable TFPVR_DISK; a path that begins with "#:\" lies on it. Notifications are
  * posted to the window handed to TFStartNotifyDevice as X ClientMessage events, which Mono's
- * Windows Forms reads as posted messages (WM_USER, with the notification code as WParam).
+ * Windows Forms reads as posted messages (WM_USER, with the notification code as WParam). When
+ * TFGetDiskSize finds the folder gone, it posts that the receiver was removed.
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -14,6 +15,7 @@
 
 #define WM_USER 0x400
 #define PVR_AFTERNOTIFYDEV_MSG 3002
+#define PVR_DEVREMOVED_MSG 3003
 #define PVR_AFTERCOPY_MSG 4000
 #define PVR_COPYFAILED_MSG 4001
 
@@ -118,6 +120,7 @@ int TFGetDiskSize( unsigned int *diskSize, unsigned int *diskFree )
 
 	if ( statvfs( getenv( "TFPVR_DISK" ), &info ) != 0 )
 	{
+		PostNotification( PVR_DEVREMOVED_MSG );
 		return 0;
 	}
 	*diskSize = (unsigned int) ( (unsigned long long) info.f_blocks * info.f_frsize / 1024 );

@@ -134,6 +134,21 @@ namespace Bradelio.Tests
 		}
 
 		[Fact]
+		public void Connect_AfterTheReceiverWasRemoved_ConnectsAgain()
+		{
+			this.Connect();
+			Directory.Delete( this._disk, true );
+			this._tuner.FreeDiskSize();
+			this.WaitFor( () => !this._tuner.IsConnected );
+
+			Directory.CreateDirectory( this._disk );
+			this._connection = null;
+			this.Connect();
+
+			Assert.True( this._tuner.IsConnected );
+		}
+
+		[Fact]
 		public void Notifications_WithoutSubscribers_RaiseNoException()
 		{
 			Exception thrown = null;
